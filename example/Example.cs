@@ -35,6 +35,7 @@ public class Example
 		aztec.Code = args[0];
 		if (args.Length > 1)
 		{
+			aztec.ModuleSize = 24; // the canvas grows to the symbol, which stays readable under the trial mark
 			string file = Path.GetFullPath(args[1]);
 			string format = Path.GetExtension(file).TrimStart('.').ToUpper();
 			if (format == "JPG")

@@ -1,6 +1,8 @@
 using System;
 using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
+using System.Windows.Forms;
 using SELTANIA.RBarcode;
 using Xunit;
 using ZXing.Aztec.Internal;
@@ -19,6 +21,69 @@ namespace SELTANIA.RBarcode.Tests
 			GridAztec aztec = new GridAztec();
 			aztec.Code = code;
 			return aztec;
+		}
+
+		[Fact]
+		public void controlOnAFormPaintsTheSymbol()
+		{
+			RAztec shown = new RAztec();
+			shown.Code = "Hello, World! 123";
+			shown.ModuleSize = 24;
+			shown.Dock = DockStyle.Fill;
+			using (Form form = new Form())
+			{
+				form.Controls.Add(shown);
+				form.Show();
+				shown.DrawToBitmap(new Bitmap(1, 1), new Rectangle(0, 0, 1, 1)); // learns the symbol's size
+				form.ClientSize = new Size(shown.getCurrentX() + shown.Margin, shown.getCurrentY() + shown.Margin);
+				using (Bitmap image = new Bitmap(shown.Width, shown.Height))
+				{
+					shown.DrawToBitmap(image, new Rectangle(0, 0, image.Width, image.Height));
+					Assert.Equal("Hello, World! 123", Reader.read(image)?.Text);
+				}
+			}
+		}
+
+		[Fact]
+		public void saveToFileWritesEachFormatAndGrowsTheCanvasToTheSymbol()
+		{
+			RAztec saved = new RAztec();
+			saved.Code = "A";
+			saved.ModuleSize = 24; // 15 modules of 24 pixels do not fit the default 300x300
+			string file = Path.Combine(Path.GetTempPath(), "raztec-save");
+			string[] formats = { "PNG", "GIF", "JPEG" };
+			ImageFormat[] written = { ImageFormat.Png, ImageFormat.Gif, ImageFormat.Jpeg };
+			for (int i = 0; i < formats.Length; i++)
+			{
+				saved.saveToFile(file, formats[i]);
+				using (Bitmap image = new Bitmap(file))
+				{
+					Assert.Equal(written[i].Guid, image.RawFormat.Guid);
+					Assert.Equal(new Size(saved.getCurrentX(), saved.getCurrentY()), image.Size);
+					Assert.Equal("A", Reader.read(image)?.Text);
+				}
+			}
+			saved.ModuleSize = 4;
+			saved.saveToFile(file, "PNG");
+			using (Bitmap image = new Bitmap(file))
+				Assert.Equal(new Size(300, 300), image.Size);
+			File.Delete(file);
+		}
+
+		[Fact]
+		public void binaryDataReadsBackByteForByte()
+		{
+			GridAztec bytes = new GridAztec();
+			bytes.setCodeBinary(new int[] { 72, 105, 0, 200, 255 });
+			Assert.Equal("Hi\0\u00c8\u00ff", Reader.decode(bytes.encode()));
+
+			GridAztec binary = aztec("HELLO");
+			binary.Encoding = RAztec.ENC_BINARY;
+			// 10-bit codewords leave room for a whole byte in the padding: a count too large reads it too
+			binary.PreferredConfiguration = RAztec.CONFIGURATION_53X53;
+			Assert.Equal("HELLO", Reader.decode(binary.encode()));
+			binary.Code = new string('b', 40); // more than 31 bytes: the count goes in 11 more bits
+			Assert.Equal(binary.Code, Reader.decode(binary.encode()));
 		}
 
 		[Fact]

@@ -187,12 +187,12 @@ namespace SELTANIA.RBarcode
 		public static int ENC_BINARY=1;
 		protected int[] createCodewords(int B, BitString bs){
 			int num,i=0;
-			int[] c = new int[(bs.getLength()/B)*2] ;
+			int[] c = new int[bs.getLength()/(B-1)+1] ;
 			while(bs.getLength() >0){
 				num = bs.getAndRemoveBits(B-1);
 				if (num==0)
 					num = num*2 +1;
-				else if (num == Math.Pow(2, B-1))
+				else if (num == Math.Pow(2, B-1)-1)
 					num *=2;
 				else
 					num = num*2 + bs.getAndRemoveBits(1);
@@ -231,8 +231,12 @@ namespace SELTANIA.RBarcode
 			BitString bs = new BitString();
 			addStructuredAppend(bs);
 			bs.addBits(shiftBinary,5);
-			bs.addBits(0,5);
-			bs.addBits(ba.GetLength(0),11);
+			if (ba.GetLength(0) < 32)
+				bs.addBits(ba.GetLength(0),5);
+			else{
+				bs.addBits(0,5);
+				bs.addBits(ba.GetLength(0)-31,11);
+			}
 			for(int i=0;i<ba.GetLength(0); i++){
 				bs.addBits(ba[i],8);
 			}
@@ -691,8 +695,8 @@ namespace SELTANIA.RBarcode
 				}
 			}
 
-			currentX=Margin + bitmap.getMaxX()*2*moduleSize;
-			currentY=Margin + bitmap.getMaxX()*2*moduleSize;
+			currentX=Margin + (bitmap.getMaxX()*2+1)*moduleSize;
+			currentY=Margin + (bitmap.getMaxX()*2+1)*moduleSize;
 
 			int rand = random.Next();
 			if (rand < 1073741823)
