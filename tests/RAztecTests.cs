@@ -133,23 +133,29 @@ namespace SELTANIA.RBarcode.Tests
 			Assert.Equal("HELLO WORLD", Reader.decode(corrected.encode()));
 		}
 
-		[Fact]
-		public void tooMuchDataForAFixedConfigurationIsReported()
+		/// <summary>What the action writes to the console.</summary>
+		static string printed(Action action)
 		{
-			GridAztec fixedSize = aztec(longText);
-			fixedSize.AutoConfigurate = false;
 			TextWriter console = Console.Out;
 			StringWriter output = new StringWriter();
 			Console.SetOut(output);
 			try
 			{
-				fixedSize.encode();
+				action();
 			}
 			finally
 			{
 				Console.SetOut(console);
 			}
-			Assert.Contains("bit to be placed on the barcode", output.ToString());
+			return output.ToString();
+		}
+
+		[Fact]
+		public void tooMuchDataForAFixedConfigurationIsReported()
+		{
+			GridAztec fixedSize = aztec(longText);
+			fixedSize.AutoConfigurate = false;
+			Assert.Contains("bit to be placed on the barcode", printed(() => fixedSize.encode()));
 		}
 
 		[Fact]
@@ -224,6 +230,16 @@ namespace SELTANIA.RBarcode.Tests
 				Assert.Equal(Color.Yellow.ToArgb(), image.GetPixel(40 + 4 * 24, 40 + 4 * 24).ToArgb());
 			}
 			File.Delete(file);
+		}
+
+		[Fact]
+		public void printWritesOneTextRowPerSymbolRow()
+		{
+			RBitMap grid = aztec("HELLO WORLD").encode();
+			string[] rows = printed(grid.print).Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
+			Assert.Equal(15, rows.Length);
+			Assert.All(rows, row => Assert.Equal(15, row.Length));
+			Assert.Equal("X.X.X.X.X", rows[7].Substring(3, 9)); // the finder's rings across the centre row
 		}
 	}
 }

@@ -94,7 +94,7 @@ namespace SELTANIA.RBarcode  {
       directory = imageFile;
 
       if( directoryLocal.CompareTo("")!=0)
-			  directory = directoryLocal+"\\"+directory;
+			  directory = Path.Combine(directoryLocal, directory);
 			
 			FileInfo file = new FileInfo(directory);
 

@@ -161,12 +161,12 @@ namespace SELTANIA.RBarcode {
 				Console.WriteLine("");
 				for (int x=this.getMinX();x<=this.getMaxX();x++)
 					if (this.getValueAt(x,y)==RBitMap.BLACK)
-						Console.WriteLine("X");
+						Console.Write("X");
 					else if (this.getValueAt(x,y)==RBitMap.WHITEGRID)
-                        Console.WriteLine("A");
+                        Console.Write("A");
 					else if (this.getValueAt(x,y)== RBitMap.BLACKGRID) 
-                        Console.WriteLine("B");
-					else Console.WriteLine(".");
+                        Console.Write("B");
+					else Console.Write(".");
 			}
 
 		} // end print
