@@ -218,10 +218,10 @@ namespace SELTANIA.RBarcode
 				for(int j=0;j<length;j++)
 					bs.addBits(fileIdBitString.getAndRemoveBits(1),1);
 				bs.addBits(findInSet(32,setUpper),5);
-				int x = (int)'A';
+				int x = 'A';
 				x = x +  structuredAppendIndex -1;
 				bs.addBits(findInSet(x,setUpper),5);
-				x = (int)'A';
+				x = 'A';
 				x = x +  structuredAppendCounter -1;					
 				bs.addBits(findInSet(x,setUpper),5);
 			}
@@ -251,7 +251,7 @@ namespace SELTANIA.RBarcode
 				addStructuredAppend(bs);
 			for(int i=0;i<ba.GetLength(0); i++){
 				c=ba[i];
-				if(controlChars != null && useControlChars != false && controlChars.GetLength(0)>i && controlChars[i] != noControlChar){
+				if(controlChars != null && useControlChars && controlChars.GetLength(0)>i && controlChars[i] != noControlChar){
 					if (ba_set==setDigit)
 						bs.addBits(shiftPunct,4);
 					else
@@ -281,7 +281,7 @@ namespace SELTANIA.RBarcode
 							}
 					if (letter == -1){
 						if (next == -1)
-							next = findChartSet(c);
+							next = findCharSet(c);
 						if (next == -1){
 							next = setBinary;
 							shift = shiftBinary;
@@ -398,18 +398,18 @@ namespace SELTANIA.RBarcode
 			return bs;
 		}
 
-		protected int findChartSet (int c){
+		protected int findCharSet (int c){
 			for (int i = 0; i<charSets.GetLength(0); i++){
-				if (charSets[i][1]==c)
-					return 1;
-				if (charSets[i][2]==c)
-					return 2;
-				if (charSets[i][3]==c)
-					return 3;
-				if (charSets[i][4]==c)
-					return 4;
-				if (charSets[i][5]==c)
-					return 5;
+				if (charSets[i][setUpper]==c)
+					return setUpper;
+				if (charSets[i][setLower]==c)
+					return setLower;
+				if (charSets[i][setMixed]==c)
+					return setMixed;
+				if (charSets[i][setPunct]==c)
+					return setPunct;
+				if (charSets[i][setDigit]==c)
+					return setDigit;
 			}
 			return -1;
 		}
