@@ -466,16 +466,16 @@ namespace SELTANIA.RBarcode
 		{
 			int i,j,lead;
 			int[] gPoly;
-			int[] genPoly = new int[gf];
+			int[] log = new int[gf];
 			int[] aLog = new int[gf];
-			genPoly[0]=1-gf;
+			log[0]=1-gf;
 			aLog[0]=1;
 			for (i=1; i<gf; i++)
 			{
 				aLog[i]=aLog[i-1]*2;
 				if (aLog[i]>=gf)
 					aLog[i]=aLog[i] ^ pp;
-				genPoly[aLog[i]]=i;
+				log[aLog[i]]=i;
 			}
 
 			gPoly = new int[nc+1];
@@ -487,41 +487,40 @@ namespace SELTANIA.RBarcode
 			{
 				gPoly[i]=gPoly[i-1];
 				for (j=i-1; j>=1; j--) 
-					gPoly[j]=gPoly[j-1]^mult(gPoly[j],aLog[i],aLog, genPoly, gf);
-				gPoly[0]=mult(gPoly[0],aLog[i],aLog, genPoly, gf);
+					gPoly[j]=gPoly[j-1]^mult(gPoly[j],aLog[i],aLog, log, gf);
+				gPoly[0]=mult(gPoly[0],aLog[i],aLog, log, gf);
 			}
 			for(i=nd;i<=nd+nc;i++) wd[i]=0;
 			for (i=0; i<nd; i++)
 			{
 				lead=wd[nd]^wd[i];
 				for (j=0; j<nc; j++)
-					wd[nd+j]=wd[nd+j+1]^mult(lead,gPoly[nc-j-1], aLog, genPoly, gf) ;
+					wd[nd+j]=wd[nd+j+1]^mult(lead,gPoly[nc-j-1], aLog, log, gf) ;
 			}
 		}
 
 		protected void ReedSolomon (int []wd, int nd, int nc, int gf, int pp, int[] polyGenerator)
 		{
 			int i,j,lead;
-			int[] genPoly, aLog;
-			int[] gPoly = polyGenerator;
+			int[] log, aLog;
 
-			genPoly = new int[gf];
+			log = new int[gf];
 			aLog = new int[gf];
-			genPoly[0]=1-gf;
+			log[0]=1-gf;
 			aLog[0]=1;
 			for (i=1; i<gf; i++)
 			{
 				aLog[i]=aLog[i-1]*2;
 				if (aLog[i]>=gf)
 					aLog[i]=aLog[i] ^ pp;
-				genPoly[aLog[i]]=i;
+				log[aLog[i]]=i;
 			}
 			for(i=nd;i<=nd+nc;i++) wd[i]=0;
 			for (i=0; i<nd; i++)
 			{
 				lead=wd[nd]^wd[i];
 				for (j=0; j<nc; j++)
-					wd[nd+j]=wd[nd+j+1]^mult(lead,gPoly[nc-j-1], aLog, genPoly, gf) ;
+					wd[nd+j]=wd[nd+j+1]^mult(lead,polyGenerator[nc-j-1], aLog, log, gf) ;
 			}
 		}
 
@@ -593,10 +592,10 @@ namespace SELTANIA.RBarcode
 
 			int word_size = configurations[selectedConfiguration][colWordSize];
 			int[] codewords = createCodewords(word_size, bitString);
-			int codewords_1 = configurations[selectedConfiguration][colCodewords] - codewords.GetLength(0) ;
-			if (codewords_1 < 0)
-				codewords_1 = 0;
-			int[] codewords_full = new int[codewords.GetLength(0) + codewords_1 + 1 ];
+			int checkCodewords = configurations[selectedConfiguration][colCodewords] - codewords.GetLength(0) ;
+			if (checkCodewords < 0)
+				checkCodewords = 0;
+			int[] codewords_full = new int[codewords.GetLength(0) + checkCodewords + 1 ];
 			int j;
 			for (j=0; j < codewords.GetLength(0) ; j++)
 				codewords_full[j] = codewords[j];
@@ -608,8 +607,8 @@ namespace SELTANIA.RBarcode
 			if (word_size == 12)
 				rs = 4201;
 
-			if (codewords_1 > 0)
-				ReedSolomon (codewords_full, codewords.GetLength(0),codewords_1, (int) Math.Pow(2,word_size),rs);
+			if (checkCodewords > 0)
+				ReedSolomon (codewords_full, codewords.GetLength(0),checkCodewords, (int) Math.Pow(2,word_size),rs);
 			BitString dominoBits = new BitString();
 			for (j=0; j < codewords_full.GetLength(0)-1; j++)
 				dominoBits.addBits( codewords_full[j],word_size);
@@ -928,43 +927,43 @@ namespace SELTANIA.RBarcode
 			if ( this.Size.Height == 0)
 				  this.Size = new System.Drawing.Size(300,300);
 			
-			Bitmap bitmap = new Bitmap(this.Size.Width, this.Size.Height);
-			Graphics g =  Graphics.FromImage(bitmap);
+			Bitmap image = new Bitmap(this.Size.Width, this.Size.Height);
+			Graphics g =  Graphics.FromImage(image);
 			this.paint(g);
 
 			if (this.Size.Width < currentX || this.Size.Height < currentY){
 
-				bitmap = new Bitmap(currentX, currentY);
-				g =  Graphics.FromImage(bitmap);
+				image = new Bitmap(currentX, currentY);
+				g =  Graphics.FromImage(image);
 				this.paint(g);
 			}
 
-			if (fformat == "JPEG") bitmap.Save(filename, System.Drawing.Imaging.ImageFormat.Jpeg);
-			if (fformat == "GIF") bitmap.Save(filename, System.Drawing.Imaging.ImageFormat.Gif);
-			if (fformat == "PNG") bitmap.Save(filename, System.Drawing.Imaging.ImageFormat.Png);
+			if (fformat == "JPEG") image.Save(filename, System.Drawing.Imaging.ImageFormat.Jpeg);
+			if (fformat == "GIF") image.Save(filename, System.Drawing.Imaging.ImageFormat.Gif);
+			if (fformat == "PNG") image.Save(filename, System.Drawing.Imaging.ImageFormat.Png);
 
 		return true;
 		}
 
 		private string processEncodings(string s){
-			int prefix;
+			int i;
 			string s2="";
 			controlChars = new int[s.Length];
-			for (prefix=0; prefix < controlChars.GetLength(0); prefix++)
-				controlChars[prefix]=noControlChar;
+			for (i=0; i < controlChars.GetLength(0); i++)
+				controlChars[i]=noControlChar;
 			int c=0;
 			int len = s.Length;
-			for (prefix=0; prefix<len; prefix++){
-				c=s[prefix];
+			for (i=0; i<len; i++){
+				c=s[i];
 				if ( c==126 ){
-					if (prefix<len-1){
-						char next = s[prefix+1];
+					if (i<len-1){
+						char next = s[i+1];
 						if (next=='~'){
 							s2+='~';
-							prefix ++;
+							i ++;
 						}else{
-							if ((next == 'e' || next == 'E') && prefix < len -7){
-								string num = s.Substring(prefix+2, 6);
+							if ((next == 'e' || next == 'E') && i < len -7){
+								string num = s.Substring(i+2, 6);
 								int ne = 0;
 								try{
 									ne = Convert.ToInt32(num);
@@ -972,17 +971,17 @@ namespace SELTANIA.RBarcode
 									ne = 0;
 									Console.WriteLine(e.Message);
 								}
-								prefix +=7;
+								i +=7;
 								s2 += "0";
 								controlChars[s2.Length-1] = ne;
 							}else{
-								if ((next == 'f' || next == 'F') && prefix < len-1){
+								if ((next == 'f' || next == 'F') && i < len-1){
 									s2 += "0";
 									controlChars[s2.Length-1] = fnc1Char;
-									prefix++;
+									i++;
 								}else{
-									if ((next == 'd' || next == 'D') && prefix < len-4){
-										string num = s.Substring(prefix+2, 3);
+									if ((next == 'd' || next == 'D') && i < len-4){
+										string num = s.Substring(i+2, 3);
 										int ne = 0;
 										try{
 											ne = Convert.ToInt32(num);
@@ -993,7 +992,7 @@ namespace SELTANIA.RBarcode
 										if (ne > 255)
 											ne = 255;
 										s2 += (char)ne;
-										prefix +=4;
+										i +=4;
 									}
 								}
 							}
