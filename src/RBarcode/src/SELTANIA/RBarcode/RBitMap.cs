@@ -92,13 +92,13 @@ namespace SELTANIA.RBarcode {
 			for (int x=-1*size;x<=size;x++)
 				for (int y=-1*size;y<=size;y++)
 				{
-					int work = Math.Abs(x);
-					if (Math.Abs(y)>work)
-						work = Math.Abs(y);
+					int distance = Math.Abs(x);
+					if (Math.Abs(y)>distance)
+						distance = Math.Abs(y);
 
-					work++;
+					distance++;
 
-					if (work%2==0)
+					if (distance%2==0)
 						this.setBit(x,y,WHITE);
 					else
 						this.setBit(x,y,BLACK);
@@ -187,77 +187,77 @@ namespace SELTANIA.RBarcode {
 			
 			int bits = bs.getLength()/4;
 			
-			int x = (-1*size)-1 ;
-			int y = (-1*size) + 1;
+			int y = (-1*size)-1 ;
+			int x = (-1*size) + 1;
 			
 			
 			// Top row	 
 			for (int i=0;i<bits;i++)
 			{
-				if (getValueAt(y+i,x)==WHITEGRID || 
-					getValueAt(y+i,x)==BLACKGRID )
-					y++;
+				if (getValueAt(x+i,y)==WHITEGRID || 
+					getValueAt(x+i,y)==BLACKGRID )
+					x++;
 			 
 				if (bs.getAndRemoveBits(1)==0)
-					setBit(y+i,x,WHITE);
+					setBit(x+i,y,WHITE);
 				else
-					setBit(y+i,x,BLACK);
+					setBit(x+i,y,BLACK);
 			}
 			
-			x = (-1*size) + 1;
-			y = size + 1;
+			y = (-1*size) + 1;
+			x = size + 1;
 			
 			// right column
 			
 			for (int i=0;i<bits;i++)
 			{
-				if (getValueAt(y,x+i)==WHITEGRID || 
-					getValueAt(y,x+i)==BLACKGRID) 				
-					x++;
+				if (getValueAt(x,y+i)==WHITEGRID || 
+					getValueAt(x,y+i)==BLACKGRID) 				
+					y++;
 			 
 				if (bs.getAndRemoveBits(1)==0)
-					setBit(y,x+i,WHITE);
+					setBit(x,y+i,WHITE);
 				else
-					setBit(y,x+i,BLACK);
+					setBit(x,y+i,BLACK);
 			}
 			
-			x = size + 1;
-			y = (-1*size) + 2;
-			
-			if (compact)
-				y = (-1*size) + 1;
-			
-			// bottom row
-			for (int i=bits-1;i>=0;i--)
-			{
-				if (getValueAt(y+i,x)==WHITEGRID || 
-					getValueAt(y+i,x)==BLACKGRID) 
-					y--;
-			 
-				if (bs.getAndRemoveBits(1)==0)
-					setBit(y+i,x,WHITE);
-				else
-					setBit(y+i,x,BLACK);
-			}
-			
+			y = size + 1;
 			x = (-1*size) + 2;
 			
 			if (compact)
 				x = (-1*size) + 1;
 			
-			y = (-1*size) - 1;
+			// bottom row
+			for (int i=bits-1;i>=0;i--)
+			{
+				if (getValueAt(x+i,y)==WHITEGRID || 
+					getValueAt(x+i,y)==BLACKGRID) 
+					x--;
+			 
+				if (bs.getAndRemoveBits(1)==0)
+					setBit(x+i,y,WHITE);
+				else
+					setBit(x+i,y,BLACK);
+			}
+			
+			y = (-1*size) + 2;
+			
+			if (compact)
+				y = (-1*size) + 1;
+			
+			x = (-1*size) - 1;
 			
 			// left column
 			for (int i=bits-1;i>=0;i--)
 			{
-				if (getValueAt(y,x+i)==WHITEGRID || 
-					getValueAt(y,x+i)==BLACKGRID) 
-					x--;
+				if (getValueAt(x,y+i)==WHITEGRID || 
+					getValueAt(x,y+i)==BLACKGRID) 
+					y--;
 			 
 				if (bs.getAndRemoveBits(1)==0)
-					setBit(y,x+i,WHITE);
+					setBit(x,y+i,WHITE);
 				else
-					setBit(y,x+i,BLACK);
+					setBit(x,y+i,BLACK);
 			}
 			
 		} // end placeModeMessage
@@ -309,7 +309,7 @@ namespace SELTANIA.RBarcode {
 					}
 					columnLeft2++;
 				}
-				int columnLeftMax = Math.Abs(rowDown2);
+				int rowDownMax = Math.Abs(rowDown2);
 				rowDown2 = rowDown3 + 1;
 				columnLeft2 = Math.Abs(columnLeft)+2;  /* Put x back to columnRightMax +1 */
 				int columnRight = Math.Abs(columnLeft)+1;
@@ -321,7 +321,7 @@ namespace SELTANIA.RBarcode {
 				if (columnLeft2 % 16 == 0)
 					columnLeft2 += 1;
 
-				while(rowDown2 <= columnLeftMax)
+				while(rowDown2 <= rowDownMax)
 				{
 					if (rowDown2 % 16 != 0 || compact)
 					{
