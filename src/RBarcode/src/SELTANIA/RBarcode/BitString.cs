@@ -17,10 +17,9 @@ namespace SELTANIA.RBarcode {
 		{
 			for (int i=bits-1;i>=0;i--)
 			{
-                int pi = (int)Math.Pow(2, i);
 				// Addiereren
 
-				if ( (valueI & pi ) == 0   )
+				if ( (valueI & (int)Math.Pow(2, i) ) == 0   )
 					value  += "0";
 				else
 					value += "1";

@@ -23,10 +23,10 @@ namespace SELTANIA.RBarcode  {
 
     private RAztec aztec = new RAztec();
     private string imageFile = "";
-    private string directory = "";
+    private string imagePath = "";
     private string directoryLocal = "";
     private string httpdirectory = "";
-    private System.Random r = new Random();
+    private System.Random random = new Random();
     private int retainTime = 30;
     
     [DescriptionAttribute("Image directory in HTML code")]
@@ -75,28 +75,28 @@ namespace SELTANIA.RBarcode  {
 			System.Web.UI.HtmlTextWriter writer)
 		{
 
-			string pica = "";
+			string src = "";
 
-			if (directory.CompareTo("")!=0)
+			if (imagePath.CompareTo("")!=0)
 			{   
-				FileInfo fileDic = new FileInfo(directory);
+				FileInfo fileDic = new FileInfo(imagePath);
 				if (!fileDic.Exists)
-					directory = "";
+					imagePath = "";
 			}
 
 			// aus Ordner da alte rauslöschen
 			deleteFiles();
 
 					
-			if (directory.CompareTo("")==0)
-        imageFile = "seltania"+r.Next(100000)+".gif";
+			if (imagePath.CompareTo("")==0)
+        imageFile = "seltania"+random.Next(100000)+".gif";
 
-      directory = imageFile;
+      imagePath = imageFile;
 
       if( directoryLocal.CompareTo("")!=0)
-			  directory = Path.Combine(directoryLocal, directory);
+			  imagePath = Path.Combine(directoryLocal, imagePath);
 			
-			FileInfo file = new FileInfo(directory);
+			FileInfo file = new FileInfo(imagePath);
 
       aztec.Size = new System.Drawing.Size((int)Width.Value, (int)Height.Value);
 
@@ -106,18 +106,18 @@ namespace SELTANIA.RBarcode  {
 			
 			// Image URL konstruieren
 
-			pica = file.FullName;
+			src = file.FullName;
 
 			// Wenn String '' dann verzeichniss default meins sonst die aucm verwenden 
 			// vom verziechnis und name der dazu koppelt
 			if (httpdirectory.CompareTo("")!=0)
 			{
-				pica = httpdirectory+imageFile;
+				src = httpdirectory+imageFile;
 			}
 
 			// Zeichenfolge einfügen
 				
-			string url = "<img src=\""+pica+"\" ";
+			string url = "<img src=\""+src+"\" ";
 
 			url += " />";
 			writer.Write(url);
@@ -146,10 +146,9 @@ namespace SELTANIA.RBarcode  {
       {
     
         FileInfo aFile = new FileInfo(files[i]);
-        DateTime jetzt = DateTime.Now;
 		   
       
-        int minuten = (int)jetzt.Subtract(aFile.LastWriteTime.AddMinutes(retainTime)).TotalMinutes; 
+        int minuten = (int)DateTime.Now.Subtract(aFile.LastWriteTime.AddMinutes(retainTime)).TotalMinutes; 
 
   			
 		   
